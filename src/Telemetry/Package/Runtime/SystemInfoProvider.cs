@@ -1,0 +1,11 @@
+namespace Fidelity.Telemetry
+{
+    public interface SystemInfoProvider
+    {
+        string GetDeviceModel();
+
+        string GetPlatform();
+
+        string GetRuntime();
+    }
+}

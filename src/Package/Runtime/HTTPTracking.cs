@@ -27,7 +27,7 @@ namespace Fidelity.Telemetry
 
         private const float highFrequencyTime = 300;
 
-        private const string serverUrl = "https://events.example/";
+        public static string serverUrl = "https://events.example/";
         private static string baseUrl = null;
 
         private StringBuilder eventLog = new StringBuilder();

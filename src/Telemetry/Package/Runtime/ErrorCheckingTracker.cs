@@ -44,31 +44,31 @@ namespace Fidelity.Telemetry
 
             public Tracking.TrackingEvent AddParameter(string name, float value)
             {
-                ((Tracking.TrackingEvent)this).AddParameter(name, value.ToString(CultureInfo.InvariantCulture));
+                AddParameter(name, value.ToString(CultureInfo.InvariantCulture));
                 return this;
             }
 
             public Tracking.TrackingEvent AddParameter(string name, double value)
             {
-                ((Tracking.TrackingEvent)this).AddParameter(name, value.ToString(CultureInfo.InvariantCulture));
+                AddParameter(name, value.ToString(CultureInfo.InvariantCulture));
                 return this;
             }
 
             public Tracking.TrackingEvent AddParameter(string name, int value)
             {
-                ((Tracking.TrackingEvent)this).AddParameter(name, value.ToString());
+                AddParameter(name, value.ToString());
                 return this;
             }
 
             public Tracking.TrackingEvent AddParameter(string name, long value)
             {
-                ((Tracking.TrackingEvent)this).AddParameter(name, value.ToString());
+                AddParameter(name, value.ToString());
                 return this;
             }
 
             public Tracking.TrackingEvent AddParameter(string name, bool value)
             {
-                ((Tracking.TrackingEvent)this).AddParameter(name, value.ToString());
+                AddParameter(name, value.ToString());
                 return this;
             }
 

@@ -83,10 +83,10 @@ namespace Fidelity.Telemetry
 
         private static void SetupTrackers()
         {
-            var comp = new GameObject("Tracking");
-            httpTracking = Find.ComponentOrCreate<HTTPTracking>(comp);
-            Find.ComponentOrCreate<LifecycleTracking>(comp).SetSystemInfoProvider(new DefaultSystemInfoProvider(settings.platform));
-            Object.DontDestroyOnLoad(comp);
+            var trackingObject = new GameObject("Tracking");
+            httpTracking = Find.ComponentOrCreate<HTTPTracking>(trackingObject);
+            Find.ComponentOrCreate<LifecycleTracking>(trackingObject).SetSystemInfoProvider(new DefaultSystemInfoProvider(settings.platform));
+            Object.DontDestroyOnLoad(trackingObject);
         }
     }
 }

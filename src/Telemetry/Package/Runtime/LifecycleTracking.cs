@@ -31,7 +31,7 @@ namespace Fidelity.Telemetry
             if (installedVersion == "")
             {
                 // Treat missing value as first install on original version
-                AddCommonParameters(Tracking.Track("core_app_install").AddParameter("version", version).AddParameter("operating_system", SystemInfo.operatingSystem.ToString()).AddParameter("device_type", SystemInfo.deviceType.ToString()).AddParameter("graphics_device_name", SystemInfo.graphicsDeviceName)).Submit();
+                AddCommonParameters(Tracking.Track("core_app_install").AddParameter("version", version).AddParameter("operating_system", SystemInfo.operatingSystem).AddParameter("device_type", SystemInfo.deviceType.ToString()).AddParameter("graphics_device_name", SystemInfo.graphicsDeviceName)).Submit();
             }
             else if (version != installedVersion)
             {
